@@ -1,0 +1,12 @@
+namespace DataSchema {
+    
+    
+    /// <summary>
+    /// Default application object; the constructor adds no setup.
+    /// </summary>
+    public class App : System.Windows.Application {
+        
+        public App() {
+        }
+    }
+}
