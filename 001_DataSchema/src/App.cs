@@ -8,5 +8,10 @@ namespace DataSchema {
         
         public App() {
         }
+
+        [System.STAThread]
+        public static void Main() {
+            new App().Run(new MainWindow());
+        }
     }
 }

@@ -25,7 +25,7 @@ namespace DataSchema
         [JsonIgnore]
         public bool IsExitSql = true;
         [JsonIgnore]
-        public bool IsDifference = false;
+        public bool IsDifference { get; set; } = false;
 
         /// <summary>
         /// "-" not in file, "+" not in the database, "*" in both but differing, "" the same.
