@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace SqlServerStub
@@ -40,12 +41,13 @@ namespace SqlServerStub
                 TcpClient client;
                 try { client = await listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
         void Serve(TcpClient client)
         {
+            client.NoDelay = true;
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
