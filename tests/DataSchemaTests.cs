@@ -28,7 +28,7 @@ public class DataSchemaTests : StandIn
 
         Assert.Equal(new[] { "Orders", "Users", "Extra" }, tables.Select(t => t.Name));
         Table orders = tables[0];
-        Assert.Equal(("订单", "按日", " *"), (orders.CName, orders.Remark, orders.DifferenceType));
+        Assert.Equal(("订单", "状态:0,未审核;1,已审核", " *"), (orders.CName, orders.Remark, orders.DifferenceType));
         Assert.Equal(("Users", "-"), (tables[1].CName, tables[1].DifferenceType));
         Assert.Equal("+", tables[2].DifferenceType);
 
@@ -40,8 +40,8 @@ public class DataSchemaTests : StandIn
         Assert.Equal((DomainType.String, 100), (fields["Note"].DType, fields["Note"].Length));
         Assert.Equal(DomainType.Stamp, fields["Stamp"].DType);
         Assert.Equal(DomainType.Money, fields["Fee"].DType);
-        Assert.Equal(("", "*", "-"), (fields["Id"].Differ, fields["Note"].Differ, fields["Fee"].Differ));
-        Assert.Equal("备注", fields["Note"].fileField.CName);
+        Assert.Equal(("", "*", "-", "+"), (fields["Id"].Differ, fields["Note"].Differ, fields["Fee"].Differ, fields["Gone"].Differ));
+        Assert.Equal(("备注", "旧"), (fields["Note"].fileField.CName, fields["Gone"].fileField.CName));
     }
 
     [Fact]
@@ -77,7 +77,7 @@ public class DataSchemaTests : StandIn
         orders.Save2File();
 
         Table file = Table.GetFileTable(Path.Combine(Folder, "订单.txt"));
-        Assert.Equal(("Orders", "按日", 7), (file.Name, file.Remark, file.Fields.Count));
+        Assert.Equal(("Orders", "状态:0,未审核;1,已审核", 7), (file.Name, file.Remark, file.Fields.Count));
         Table again = Read()[0];
         Assert.True(again.IsFileExist);
         Assert.Equal("", again.DifferenceType);

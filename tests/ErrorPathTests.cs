@@ -38,4 +38,24 @@ public class ErrorPathTests : StandIn
         W.Table.Reset();
         Assert.Equal(("订单2", "编号2"), (W.Table.AllTables[0].CName, W.Table.AllTables[0].Fields[0].CName));
     }
+
+    /// <summary>
+    /// A description that WpfApplication1 wrote, with no remark yet: DataSchema's description add
+    /// fails, and the remark is still added.
+    /// </summary>
+    [Fact]
+    public void SaveTableInfo_SavesTheRemarkWhereOnlyADescriptionExists()
+    {
+        SqlHelper.SetConnString(ConnString);
+        D.Table.TableFilePath = W.Table.TableFilePath = Folder;
+        W.Table.Reset();
+        W.Table.AllTables[1].SetTableCName("用户");
+        D.Table.Reset();
+        D.Table users = D.Table.AllTables[1];
+        users.Remark = "登录用户";
+        users.SaveTableInfo();
+
+        D.Table.Reset();
+        Assert.Equal(("用户", "登录用户"), (D.Table.AllTables[1].CName, D.Table.AllTables[1].Remark));
+    }
 }

@@ -21,7 +21,8 @@ create table Orders (Id int identity(1,1) not null, OrderDate datetime not null,
   Amount numeric(10,2) null, Note nvarchar(50), Stamp timestamp, Fee money)");
         TableDef orders = Server.Catalog.Tables.Find(t => t.Name == "Orders");
         orders.Properties["MS_Description"] = "订单";
-        orders.Properties["Remark"] = "按日";
+        orders.Properties["Remark"] = "状态:0,未审核;1,已审核";
+        orders.Columns.Find(c => c.Name == "Note").Properties["MS_Description"] = "说明,{\"备注\"}[]";
     }
 
     /// <summary>
@@ -33,14 +34,15 @@ create table Orders (Id int identity(1,1) not null, OrderDate datetime not null,
     }
 
     /// <summary>
-    /// A description file for Orders in which Id matches, Note's description differs and the
-    /// other columns are missing; and one for a table that only the file has.
+    /// A description file for Orders in which Id matches, Note's description differs, Gone is
+    /// only in the file and the other columns are missing; and one for a table only in a file.
     /// </summary>
     protected void WriteFiles()
     {
-        File.WriteAllText(Path.Combine(Folder, "订单.txt"), @"{""Name"":""Orders"",""CName"":""订单"",""Remark"":""按日"",""Fields"":[
+        File.WriteAllText(Path.Combine(Folder, "订单.txt"), @"{""Name"":""Orders"",""CName"":""订单"",""Remark"":"""",""Fields"":[
 {""Name"":""Id"",""CName"":"""",""Remark"":"""",""DType"":1,""Length"":4,""DigLength"":0,""IsNullable"":false,""IsId"":true},
-{""Name"":""Note"",""CName"":""备注"",""Remark"":"""",""DType"":0,""Length"":100,""DigLength"":0,""IsNullable"":true,""IsId"":false}]}");
+{""Name"":""Note"",""CName"":""备注"",""Remark"":"""",""DType"":0,""Length"":100,""DigLength"":0,""IsNullable"":true,""IsId"":false},
+{""Name"":""Gone"",""CName"":""旧"",""Remark"":"""",""DType"":0,""Length"":2,""DigLength"":0,""IsNullable"":true,""IsId"":false}]}");
         File.WriteAllText(Path.Combine(Folder, "Extra.txt"), @"{""Name"":""Extra"",""CName"":""Extra"",""Remark"":"""",""Fields"":[]}");
     }
 

@@ -32,9 +32,11 @@ public class WpfApplication1Tests : StandIn
         Assert.Equal(("订单", true, true), (tables[0].CName, tables[0].IsFileExist, tables[0].IsDifference));
         Assert.Equal(("Users", false), (tables[1].CName, tables[1].IsFileExist));
         Assert.False(tables[2].IsSqlExist);
-        Field id = tables[0].FindField("Id"), note = tables[0].FindField("Note");
-        Assert.Equal((DomainType.Int, 4, true), (id.DType, id.Length, id.IsId));
-        Assert.Equal(("", "*", "-"), (id.Differ, note.Differ, tables[0].FindField("Amount").Differ));
+        Field id = tables[0].FindField("Id"), amount = tables[0].FindField("Amount"), gone = tables[0].FindField("Gone");
+        Assert.Equal((DomainType.Int, 4, true, false), (id.DType, id.Length, id.IsId, id.IsNullable));
+        Assert.True(amount.IsNullable);
+        Assert.Equal(("", "*", "-", "+"), (id.Differ, tables[0].FindField("Note").Differ, amount.Differ, gone.Differ));
+        Assert.Equal("旧", gone.fileField.CName);
     }
 
     [Fact]
@@ -59,10 +61,10 @@ public class WpfApplication1Tests : StandIn
     [Fact]
     public void SaveFile_WritesAFileThatTheNextRefreshMatches()
     {
-        Refresh()[1].SaveFile();
+        Refresh()[0].SaveFile();
 
-        Assert.Equal(2, Table.GetFileTable(Path.Combine(Folder, "Users.txt")).Fields.Count);
-        Table again = Refresh()[1];
+        Assert.Equal("说明,{\"备注\"}[]", Table.GetFileTable(Path.Combine(Folder, "订单.txt")).FindField("Note").CName);
+        Table again = Refresh()[0];
         Assert.True(again.IsFileExist);
         Assert.False(again.IsDifference);
     }

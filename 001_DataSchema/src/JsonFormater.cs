@@ -4,8 +4,8 @@ using System.Text;
 namespace DataSchema
 {
     /// <summary>
-    /// Reflows compact JSON by breaking lines around braces, brackets and commas; it does not look
-    /// inside string values, so those characters in text also cause breaks.
+    /// Reflows compact JSON by breaking lines around braces, brackets and commas; string values,
+    /// escaped quotes included, are copied as they are.
     /// </summary>
     public class JsonFormater
     {
@@ -27,11 +27,14 @@ namespace DataSchema
             StringBuilder sb = new StringBuilder();
 
             int i = 0, indent = 0;
+            bool quoted = false, escaped = false;
             while (i < jsons.Length)
             {
+                if (jsons[i] == '"' && !escaped) quoted = !quoted;
+                escaped = quoted && jsons[i] == '\\' && !escaped;
                 // Only brackets change the indent; braces stay at the current depth, so each
                 // object inside an array lines up with the array's items.
-                switch (jsons[i])
+                switch (quoted ? '"' : jsons[i])
                 {
                     case '{':
                         sb.Append(jsons[i]);

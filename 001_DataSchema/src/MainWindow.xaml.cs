@@ -225,8 +225,8 @@ namespace DataSchema
             {
                 currentF = f;
 
-                // Fields with no file entry leave the previous field's file values in the boxes;
-                // they are cleared only when the table selection changes.
+                // Fields with no file entry leave the file boxes empty.
+                clearFileValue();
                 if (f.IsExitFile)
                 {
                     txtFieldCNameFile.Text = f.fileField.CName;

@@ -182,7 +182,8 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 
         }
         /// <summary>
-        /// Fields are matched by Name. File-only fields are appended with IsExitSql false. Any
+        /// Fields are matched by Name. File-only fields are appended with IsExitSql false, as their
+        /// own file field. Any
         /// unmatched or differing field marks the table as different.
         /// </summary>
         public void CompareFile()
@@ -222,7 +223,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
                     Field f = Fields.Find(s => s.Name == item.Name);
                     if (f == null)
                     {
-                        Fields.Add(item); item.IsExitSql = false;
+                        Fields.Add(item); item.IsExitSql = false; item.IsExitFile = true; item.fileField = item;
                     }
 
                 }
@@ -275,12 +276,12 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
             // run and their errors ignored, so one of them succeeds.
             try
             {
-                // If the first add throws, the remark add in the same try is skipped and only the
-                // update block writes it.
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(add, SqlText(CName), SqlText(Name)));
-
+            }
+            catch { }
+            try
+            {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(addremark, SqlText(Remark), SqlText(Name)));
-
             }
             catch { }
             try

@@ -26,17 +26,20 @@ namespace WpfApplication1
         /// <summary>
         /// Puts line breaks into compact JSON. Only '[' and ']' change the indent; '{' and '}'
         /// break the line at the current level. A comma starts the next line, so {"a":[1,2]} puts
-        /// ",2" on its own line one tab in.
+        /// ",2" on its own line one tab in. String values, escaped quotes included, stay as they are.
         /// </summary>
         public string Format(string json)
         {
             char[] chars = json.ToCharArray();
             StringBuilder buf = new StringBuilder();
             int indent = 0;
+            bool quoted = false, escaped = false;
 
             for (int i = 0; i < chars.Length; ++i)
             {
-                switch(chars[i])
+                if (chars[i] == '"' && !escaped) quoted = !quoted;
+                escaped = quoted && chars[i] == '\\' && !escaped;
+                switch(quoted ? '"' : chars[i])
                             {
                     case '{':
                         buf.Append(chars[i]);

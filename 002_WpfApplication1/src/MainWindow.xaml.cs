@@ -69,7 +69,8 @@ namespace WpfApplication1
                 currentT = Table.FindTable(name);
                 txtTableCName.Text = currentT.CName;
                 txtTableName.Text = currentT.Name;
-                // Without a file copy the file description box keeps its earlier text.
+                // Without a file copy the file description box stays empty.
+                txtTableCNameFile.Text = "";
                 if(currentT.IsFileExist)
                     txtTableCNameFile.Text = currentT.fileTable.CName;
                 listField.Items.Clear();
@@ -124,6 +125,7 @@ namespace WpfApplication1
                 // FindField throws if the name is not in currentT.Fields.
                 Field f = currentT.FindField(fieldname);
                 currentF = f;
+                clearFileValue();
                 txtFieldName.Text = f.Name;
                 // File-only fields have no database values, so those boxes stay as clearFileValue
                 // left them.
@@ -217,6 +219,7 @@ namespace WpfApplication1
             if (f != null)
             {
                 currentF = f;
+                clearFileValue();
                 if (f.IsExitFile)
                 {
                     txtFieldCNameFile.Text = f.fileField.CName;

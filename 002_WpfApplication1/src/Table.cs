@@ -176,7 +176,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
                 f.SqlType=row["ctype"].ToString();
                 f.Length = int.Parse(row["length"].ToString());
                 f.DigLength = int.Parse(row["xscale"].ToString());
-                f.IsNullable = (int)row["isnullable"] == 0;     
+                f.IsNullable = (int)row["isnullable"] == 1;     
                 f.IsId=int.Parse(row["colstat"].ToString())==1;
                 f.Sql2FileType();
                 result.Add(f);
@@ -237,6 +237,8 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
                     {
                         Fields.Add(f);
                         f.IsExitSql = false;
+                        f.IsExitFile = true;
+                        f.fileField = f;
                     }
                 }
             }
