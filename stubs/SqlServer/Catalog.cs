@@ -54,7 +54,7 @@ namespace SqlServerStub
             ["int"] = 4, ["bigint"] = 8, ["smallint"] = 2, ["tinyint"] = 1, ["bit"] = 1,
             ["datetime"] = 8, ["money"] = 8, ["timestamp"] = 8, ["float"] = 8
         };
-        static readonly string[] IntFields = { "length", "xscale", "isnullable", "domain", "status", "colstat", "colid" };
+        static readonly string[] IntFields = { "length", "xscale", "isnullable", "domain", "status", "colstat" };
 
         /// <summary>
         /// Runs a batch statement by statement; the batch stops at the first error.
@@ -223,7 +223,6 @@ namespace SqlServerStub
                 case "syscolumns.domain": return (t, c) => 0;
                 case "syscolumns.status": return (t, c) => (c.Nullable ? 8 : 0) | (c.Identity ? 0x80 : 0);
                 case "syscolumns.colstat": return (t, c) => c.Identity ? 1 : 0;
-                case "syscolumns.colid": return (t, c) => t.Columns.IndexOf(c) + 1;
                 case "systypes.name": return (t, c) => c.Type;
                 case "syscomments.text": return (t, c) => null;
                 case "sys.extended_properties.value":
