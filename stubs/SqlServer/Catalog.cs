@@ -51,8 +51,7 @@ namespace SqlServerStub
         const string Literal = @"N?'((?:[^']|'')*)'";
         static readonly Dictionary<string, int> FixedLength = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
         {
-            ["int"] = 4, ["bigint"] = 8, ["smallint"] = 2, ["tinyint"] = 1, ["bit"] = 1,
-            ["datetime"] = 8, ["money"] = 8, ["timestamp"] = 8, ["float"] = 8
+            ["int"] = 4, ["datetime"] = 8, ["money"] = 8, ["timestamp"] = 8
         };
         static readonly string[] IntFields = { "length", "xscale", "isnullable", "domain", "status", "colstat" };
 
@@ -133,14 +132,14 @@ namespace SqlServerStub
             var table = new TableDef { Name = name };
             foreach (string def in SplitTopLevel(body))
             {
-                Match m = Regex.Match(def, @"^\[?(\w+)\]?\s+(\w+)(?:\s*\(\s*(\w+)\s*(?:,\s*(\d+)\s*)?\))?(.*)$", Opt);
+                Match m = Regex.Match(def, @"^\[?(\w+)\]?\s+(\w+)(?:\s*\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?(.*)$", Opt);
                 if (!m.Success) throw new SqlError(102, $"Incorrect syntax near '{def}'.");
                 var col = new Column { Name = m.Groups[1].Value, Type = m.Groups[2].Value.ToLower() };
                 string size = m.Groups[3].Value, tail = m.Groups[5].Value.ToLower();
-                int n = size.ToLower() == "max" ? -1 : size == "" ? 1 : int.Parse(size);
-                if (col.Type == "nvarchar" || col.Type == "nchar") col.Length = n < 0 ? -1 : 2 * n;
-                else if (col.Type == "varchar" || col.Type == "char") col.Length = n;
-                else if (col.Type == "numeric" || col.Type == "decimal")
+                int n = size == "" ? 1 : int.Parse(size);
+                if (col.Type == "nvarchar") col.Length = 2 * n;
+                else if (col.Type == "varchar") col.Length = n;
+                else if (col.Type == "numeric")
                 {
                     int precision = size == "" ? 18 : n;
                     col.Length = precision <= 9 ? 5 : precision <= 19 ? 9 : precision <= 28 ? 13 : 17;

@@ -12,7 +12,7 @@ namespace SqlServerStub
 {
     public class TdsServer : IDisposable
     {
-        const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Attention = 0x06, Reply = 0x04;
+        const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Reply = 0x04;
         const int PacketSize = 4096;
 
         readonly TcpListener listener;
@@ -67,7 +67,6 @@ namespace SqlServerStub
                             int headers = BitConverter.ToInt32(message, 0);
                             WriteResults(w, Encoding.Unicode.GetString(message, headers, message.Length - headers));
                         }
-                        else if (type == Attention) WriteDone(w, 0x20, 0);
                         else WriteResults(w, "unsupported TDS message " + type);
                         Send(stream, ((MemoryStream)w.BaseStream).ToArray());
                     }
