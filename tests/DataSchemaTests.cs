@@ -42,6 +42,10 @@ public class DataSchemaTests : StandIn
         Assert.Equal(DomainType.Money, fields["Fee"].DType);
         Assert.Equal(("", "*", "-", "+"), (fields["Id"].Differ, fields["Note"].Differ, fields["Fee"].Differ, fields["Gone"].Differ));
         Assert.Equal(("备注", "旧"), (fields["Note"].fileField.CName, fields["Gone"].fileField.CName));
+
+        // Both sides hold every column and only a description differs: the table is marked.
+        WriteUsersFile();
+        Assert.Equal(" *", Read()[1].DifferenceType);
     }
 
     [Fact]

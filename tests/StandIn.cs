@@ -46,6 +46,17 @@ create table Orders (Id int identity(1,1) not null, OrderDate datetime not null,
         File.WriteAllText(Path.Combine(Folder, "Extra.txt"), @"{""Name"":""Extra"",""CName"":""Extra"",""Remark"":"""",""Fields"":[]}");
     }
 
+    /// <summary>
+    /// A description file for Users that holds both its columns as the database has them, but
+    /// with a description for Name.
+    /// </summary>
+    protected void WriteUsersFile()
+    {
+        File.WriteAllText(Path.Combine(Folder, "Users.txt"), @"{""Name"":""Users"",""CName"":""Users"",""Remark"":"""",""Fields"":[
+{""Name"":""Id"",""CName"":"""",""Remark"":"""",""DType"":1,""Length"":4,""DigLength"":0,""IsNullable"":false,""IsId"":false},
+{""Name"":""Name"",""CName"":""姓名"",""Remark"":"""",""DType"":0,""Length"":20,""DigLength"":0,""IsNullable"":true,""IsId"":false}]}");
+    }
+
     public void Dispose()
     {
         Server.Dispose();

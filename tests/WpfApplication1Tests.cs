@@ -37,6 +37,10 @@ public class WpfApplication1Tests : StandIn
         Assert.True(amount.IsNullable);
         Assert.Equal(("", "*", "-", "+"), (id.Differ, tables[0].FindField("Note").Differ, amount.Differ, gone.Differ));
         Assert.Equal("旧", gone.fileField.CName);
+
+        // Both sides hold every column and only a description differs: the table is marked.
+        WriteUsersFile();
+        Assert.True(Refresh()[1].IsDifference);
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace DataSchema
         public string Remark { get; set; }
 
         [JsonIgnore]
-        public bool HasDescript { get => Fields.Find(s => s.CName != "") == null; }
+        public bool HasDescript { get => Fields.Find(s => s.CName != "") != null; }
 
         public List<Field> Fields;
 
@@ -233,7 +233,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
             // table is marked different.
             foreach (var item in Fields)
             {
-                if (!item.IsExitFile || !item.IsExitSql || IsDifference)
+                if (!item.IsExitFile || !item.IsExitSql || item.IsDifference)
                 {
                     IsDifference = true; break;
                 }

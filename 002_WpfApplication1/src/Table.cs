@@ -242,11 +242,11 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
                     }
                 }
             }
-            // The table counts as different if any field is missing from either side, or if it is
-            // already marked.
+            // The table counts as different if any field is missing from either side, or if it
+            // differs from its file copy.
             foreach(Field f in Fields)
             {
-                if (!(f.IsExitFile == true && f.IsExitSql == true&&!IsDifference))
+                if (!(f.IsExitFile == true && f.IsExitSql == true&&!f.IsDifference))
                 {
                     IsDifference = true;
                     break;
