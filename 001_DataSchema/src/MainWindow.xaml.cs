@@ -167,7 +167,15 @@ namespace DataSchema
                 currentT.CName = txtTableCName.Text.Trim();
                 currentT.Remark = txtTableRemark.Text.Trim();
 
-                currentT.SaveTableInfo();
+                try
+                {
+                    currentT.SaveTableInfo();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
 
                 MessageBox.Show("更新完成");
             }
@@ -177,13 +185,22 @@ namespace DataSchema
         {
             if (currentT != null)
             {
-                // Saves every field row in the grid, not only the selected or edited ones.
+                // Saves every field row in the grid, not only the selected or edited ones. A field
+                // whose description cannot be written stops the rest, and its error is shown.
                 foreach (var item in gridField.Items)
                 {
                     var f = item as Field;
                     if (f != null)
                     {
-                        currentT.SaveFieldInfo(f);
+                        try
+                        {
+                            currentT.SaveFieldInfo(f);
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message);
+                            return;
+                        }
                     }
 
                 }

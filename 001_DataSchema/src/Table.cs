@@ -273,10 +273,13 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 @level1type = N'Table',  @level1name = {1}";
 
             // Add fails if the property already exists, and update fails if it does not; both are
-            // run and their errors ignored, so one of them succeeds.
+            // run and one error is ignored. When the description's add fails, an error in the
+            // updates is thrown.
+            bool added = false;
             try
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(add, SqlText(CName), SqlText(Name)));
+                added = true;
             }
             catch { }
             try
@@ -289,7 +292,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(update, SqlText(CName), SqlText(Name)));
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(updateremark, SqlText(Remark), SqlText(Name)));
             }
-            catch { }
+            catch { if (!added) throw; }
 
 
           
@@ -320,10 +323,12 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 @level1type = N'Table',  @level1name = {1},
 @level2type = N'Column', @level2name = {2}";
             // Each statement has its own try, so a failing add does not stop the remark or the
-            // updates.
+            // updates. When the description's add and update both fail, the update's error is thrown.
+            bool added = false;
             try
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(add, SqlText(field.CName), SqlText(Name), SqlText(field.Name)));
+                added = true;
             }
             catch { }
             try
@@ -335,7 +340,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(update, SqlText(field.CName), SqlText(Name), SqlText(field.Name)));
             }
-            catch { }
+            catch { if (!added) throw; }
             try
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(updateremark, SqlText(field.Remark), SqlText(Name), SqlText(field.Name)));

@@ -172,7 +172,15 @@ namespace WpfApplication1
             {
                 // Writes the description to the database and then to CName. The file keeps its old
                 // name until SaveFile writes it again under the new CName.
-                currentT.SetTableCName(txtTableCName.Text);
+                try
+                {
+                    currentT.SetTableCName(txtTableCName.Text);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 MessageBox.Show("更新完成");
             }
         }
@@ -182,14 +190,22 @@ namespace WpfApplication1
         {
             if (currentT != null)
             {                
-                // Sends every field in the grid to the database, changed or not. A failing
-                // statement is dropped inside SetFieldCName.
+                // Sends every field in the grid to the database, changed or not. A field whose
+                // description SetFieldCName cannot write stops the rest, and its error is shown.
                 foreach (object o in gridField.Items)
                 {
                     Field f = o as Field;
                     if (f != null)
                     {
-                        currentT.SetFieldCName(f, f.CName);
+                        try
+                        {
+                            currentT.SetFieldCName(f, f.CName);
+                        }
+                        catch (Exception ex)
+                        {
+                            MessageBox.Show(ex.Message);
+                            return;
+                        }
                     }
                 }
                 MessageBox.Show("更新完成");

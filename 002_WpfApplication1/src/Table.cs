@@ -262,8 +262,8 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 
         /// <summary>
         /// sp_addextendedproperty fails when the description already exists, and
-        /// sp_updateextendedproperty fails when it does not, so both are tried and each error is
-        /// ignored. CName changes even if both fail.
+        /// sp_updateextendedproperty fails when it does not, so both are tried and one error is
+        /// ignored. When both fail, the update's error is thrown and CName stays as it was.
         /// </summary>
         public void SetTableCName(string name)
         {
@@ -276,9 +276,11 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 @name = N'MS_Description', @value = N'{0}',
 @level0type = N'Schema', @level0name = dbo,
 @level1type = N'Table',  @level1name = N'{1}'";
+            bool added = false;
             try
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(AddSql, Escape(name), Escape(Name)));             
+                added = true;
             }
             catch
             {
@@ -290,13 +292,13 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
             }
             catch
             {
-
+                if (!added) throw;
             }
             this.CName = name;
         }
         /// <summary>
-        /// Same add-then-update pair as SetTableCName, at column level. field.CName is set whatever
-        /// the database result.
+        /// Same add-then-update pair as SetTableCName, at column level. field.CName is set only when
+        /// one of them succeeds; else the update's error is thrown.
         /// </summary>
         public void SetFieldCName(Field field, string name)
         {
@@ -311,10 +313,11 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
 @level0type = N'Schema', @level0name = dbo,
 @level1type = N'Table',  @level1name = N'{1}',
 @level2type = N'Column', @level2name = N'{2}'";
+            bool added = false;
             try
             {
                 SqlHelper.ExecuteNonQuery(CommandType.Text, string.Format(AddSql, Escape(name), Escape(Name), Escape(field.Name)));
-               
+                added = true;
             }
             catch
             {
@@ -326,7 +329,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
             }
             catch
             {
-
+                if (!added) throw;
             }
             field.CName = name;
         }
