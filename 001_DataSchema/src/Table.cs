@@ -183,8 +183,7 @@ where o.xtype='u' and o.name='{0}' order by c.colid ";
         }
         /// <summary>
         /// Fields are matched by Name. File-only fields are appended with IsExitSql false, as their
-        /// own file field. Any
-        /// unmatched or differing field marks the table as different.
+        /// own file field. Any unmatched or differing field marks the table as different.
         /// </summary>
         public void CompareFile()
         {
